@@ -37,6 +37,16 @@ namespace pribenix.Utilities.Classes {
             return string.Format(value, args);
         }
 
+        /// <summary>
+        /// Appends text after the separator; an empty value gives the text alone.
+        /// </summary>
+        public static string Add(this string value, string text, string separator) {
+            if (string.IsNullOrEmpty(value)) {
+                return text;
+            }
+            return value + separator + text;
+        }
+
         public static Exception NavigateUrl(string url) {
             return StartProcess(url);
         }
@@ -127,7 +137,7 @@ namespace pribenix.Utilities.Classes {
         public static string GetFullMessage(this Exception exception) {
             string message = exception.Message;
             if (exception.InnerException != null && !exception.InnerException.Message.IsNullOrEmpty()) {
-                message.Add(exception.InnerException.Message, Environment.NewLine);
+                message = message.Add(exception.InnerException.Message, Environment.NewLine);
             }
             return message;
         }
@@ -186,7 +196,8 @@ namespace pribenix.Utilities.Classes {
             content = content.Replace("\n", "Þ");
             content = content.Replace("\r", "Þ");
 
-            string[] lines = content.Split(new char[] { 'Þ' });
+            // Blank lines, such as the one after the last line break, are dropped and add no row.
+            string[] lines = content.Split(new char[] { 'Þ' }, StringSplitOptions.RemoveEmptyEntries);
             for (var i = 0; i < lines.Length; i++) {
                 string line = lines[i];
                 string[] fieldValues = line.Split(new char[] { ';' });
@@ -196,8 +207,6 @@ namespace pribenix.Utilities.Classes {
                     createDataColumnsByCsvLine(ref result, fieldValues);
                 }
                 else {
-                    // Blank lines still produce a single-field array, so they add a row with only
-                    // the first column set.
                     addDataRowByCsvLine(ref result, fieldValues);
                 }
             }

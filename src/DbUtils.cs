@@ -233,7 +233,7 @@ namespace pribenix.Utilities.Classes {
             if (table != null && table.Columns.Count > 0) {
                 // Single quotes are doubled so the search value cannot end the filter literal
                 // early.
-                DataRow[] rows = table.Select(StringUtils.Frmt("{0}='{1}'", searchField, (searchValue ?? string.Empty).Replace("'", "''")));
+                DataRow[] rows = table.Select("{0}='{1}'".Populate(searchField, (searchValue ?? string.Empty).Replace("'", "''")));
                 if (rows.Length > 0) {
                     // Only the first matching row is used; no match or an empty table returns
                     // default(T).
@@ -295,7 +295,7 @@ namespace pribenix.Utilities.Classes {
             if (type == typeof(string)) {
                 // String values are quoted with doubled quotes; other types go into the filter
                 // through their own ToString.
-                value = "'{0}'".Frmt(value.ToString().Replace("'", "''"));
+                value = "'{0}'".Populate(value.ToString().Replace("'", "''"));
             }
             else if (type == typeof(DateTime)) {
                 value = ((DateTime)value).GetDateTimeFilter();

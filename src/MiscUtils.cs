@@ -55,13 +55,13 @@ namespace pribenix.Utilities.Classes {
         #region Error handling
 
         /// <summary>
-        /// Messages of nested inner exceptions are appended recursively, each after "Details: "
-        /// with no separator before it.
+        /// Messages of nested inner exceptions are appended recursively, each on a new line after
+        /// "Details: ".
         /// </summary>
         public static string GetErrorString(this Exception value) {
             string message = value.Message;
             if (value.InnerException != null) {
-                message += "Details: " + GetErrorString(value.InnerException);
+                message += Environment.NewLine + "Details: " + GetErrorString(value.InnerException);
             }
             return message;
         }
@@ -223,7 +223,7 @@ namespace pribenix.Utilities.Classes {
             return (type == typeof(byte[]));
         }
 
-        public static bool IsNullOrEmpty(object value) {
+        public static bool IsNullOrEmpty(this object value) {
             return IsNullOrEmpty(value, true);
         }
 
@@ -243,7 +243,7 @@ namespace pribenix.Utilities.Classes {
             return result;
         }
 
-        public static bool IsNull(object value) {
+        public static bool IsNull(this object value) {
             bool result = (value == null || value == DBNull.Value);
             return result;
         }
