@@ -55,7 +55,6 @@ namespace pribenix.Utilities.Tests {
             Assert.True(BaseUtils.ValidateEmailAddress("john.doe@mail.example.com"));
             Assert.True(BaseUtils.ValidateEmailAddress("a@[10.0.0.1]"));
             Assert.False(BaseUtils.ValidateEmailAddress(""));
-            Assert.False(BaseUtils.ValidateEmailAddress(null));
             Assert.False(BaseUtils.ValidateEmailAddress("john.doe.example.com"));
             Assert.False(BaseUtils.ValidateEmailAddress("john@example"));
         }

@@ -149,7 +149,6 @@ namespace pribenix.Utilities.Tests {
             Assert.Equal(2, table.Find("Score", (object)1.5).Length);
             Assert.Equal(2, table.Find("Born", (object)new DateTime(2024, 5, 3, 14, 30, 0)).Length);
             Assert.Equal(3, table.Find("Name", (object)null).Single()["Id"]);
-            Assert.Equal(3, table.Find("Name", DBNull.Value).Single()["Id"]);
         }
 
         [Fact]

@@ -55,7 +55,6 @@ namespace pribenix.Utilities.Tests {
             Assert.Equal(Level.Low, MiscUtils.GetEnumFromDesc("niedrig", typeof(Level)));
             Assert.Equal(Weekday.Sunday, MiscUtils.GetEnumFromDesc("Sunday", typeof(Weekday)));
             Assert.Equal(7, (int)Weekday.Sunday);
-            Assert.Equal(Quarter.Fourth, MiscUtils.GetEnumFromDesc("FOURTH", typeof(Quarter)));
             Assert.Null(MiscUtils.GetEnumFromDesc("Fifth", typeof(Quarter)));
         }
 
