@@ -310,9 +310,9 @@ namespace pribenix.Utilities.Classes {
             // key yields null or empty.
             string filetype = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\." + extension.ToLower(), "", "");
             if (filetype == null || filetype.ToString() == "") {
-                // Unknown extensions fall back to the text file association; if txt itself is
-                // unregistered this recursion never ends.
-                return GetApplication("txt");
+                // Unknown extensions fall back to the text file association; when txt itself has
+                // no application, null is returned.
+                return extension.ToLower() == "txt" ? null : GetApplication("txt");
             }
 
             //Lookup the default icon
@@ -322,13 +322,13 @@ namespace pribenix.Utilities.Classes {
                 //look for current version
                 string filetypeversion = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\" + filetype + "\\CurVer", "", "");
                 if (filetypeversion == null || filetypeversion.ToString() == "") {
-                    return GetApplication("txt");
+                    return extension.ToLower() == "txt" ? null : GetApplication("txt");
                 }
                 app = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\" + filetypeversion.ToString() + "\\DefaultIcon", "", "");
             }
 
             if (app == null || app.ToString() == "") {
-                return GetApplication("txt");
+                return extension.ToLower() == "txt" ? null : GetApplication("txt");
             }
 
             // DefaultIcon values have the form "path,index"; only the path part is returned.

@@ -133,6 +133,8 @@ namespace pribenix.Utilities.Tests {
 
         [Fact]
         public void ApplicationForExtension() {
+            // With no text file association the fallback ends with null.
+            Assert.Null(MiscUtils.GetApplication(".unknown"));
             register(".txt", "txtfile");
             register("txtfile\\DefaultIcon", "/bin/ls,0");
             register(".cfg", "cfgfile");
