@@ -175,7 +175,7 @@ namespace pribenix.Utilities.Classes {
                             }
                         }
 
-                        line += ((line.Equals(string.Empty)) ? "" : ";");
+                        line += ((column.Ordinal == 0) ? "" : ";");
                         // Values are written as they are, so a value containing ";" or a line
                         // break shifts the columns when read again.
                         line += val.ToString();
@@ -275,6 +275,11 @@ namespace pribenix.Utilities.Classes {
                                 row[i] = 0;
                             }
                         }
+                    }
+                    else if (string.IsNullOrEmpty(lineValues[i]) && table.Columns[i].DataType != typeof(string)) {
+                        // An empty field in any other typed column, as ToCsv writes a null, is
+                        // read back as null.
+                        row[i] = DBNull.Value;
                     }
                     else {
                         row[i] = lineValues[i];

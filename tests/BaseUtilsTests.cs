@@ -93,6 +93,13 @@ namespace pribenix.Utilities.Tests {
             Assert.Equal(new[] { typeof(int), typeof(string), typeof(bool) }, new[] { read.Columns[0].DataType, read.Columns[1].DataType, read.Columns[2].DataType });
             Assert.Equal(2, read.Rows.Count);
             Assert.Equal(new object[] { 2, "two", false }, read.Rows[1].ItemArray);
+
+            // Nulls in date and double columns are written as empty text and read back as nulls.
+            DataTable empty = new DataTable();
+            empty.Columns.Add("Day", typeof(DateTime));
+            empty.Columns.Add("Price", typeof(double));
+            empty.Rows.Add(DBNull.Value, DBNull.Value);
+            Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, BaseUtils.GetDataTableFromCsv(empty.ToCsv()).Rows[0].ItemArray);
         }
 
         [Fact]
