@@ -336,6 +336,7 @@ namespace pribenix.Utilities.Classes {
         }
 
         [DllImport("Shell32.dll")] public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, int cbFileInfo, uint uFlags);
+        [DllImport("User32.dll")] private static extern bool DestroyIcon(IntPtr hIcon);
 
         public static Image GetFileIcon(string extension) {
             if (extension.StartsWith(".")) {
@@ -350,10 +351,13 @@ namespace pribenix.Utilities.Classes {
             // the file does not need to exist.
             IntPtr r = SHGetFileInfo(extension, FILE_ATTRIBUTE_NORMAL, ref shInfo, Marshal.SizeOf(shInfo), SHGFI_USEFILEATTRIBUTES | SHGFI_ICON | SHGFI_SMALLICON);
 
-            // A zero return means no icon was found; null is returned instead of an image.
+            // A zero return means no icon was found; null is returned instead of an image. The
+            // shell's icon handle is destroyed once the image is copied from it.
             if (r != IntPtr.Zero) {
                 Icon icon = Icon.FromHandle(shInfo.hIcon);
-                return icon.ToBitmap();
+                Image image = icon.ToBitmap();
+                DestroyIcon(shInfo.hIcon);
+                return image;
             }
 
             return null;
