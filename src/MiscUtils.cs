@@ -155,9 +155,13 @@ namespace pribenix.Utilities.Classes {
             }
 
             StreamWriter writer = new StreamWriter(file);
-            XmlSerializer serializer = new XmlSerializer(typeof(T));
-            serializer.Serialize(writer, value);
-            writer.Close();
+            try {
+                XmlSerializer serializer = new XmlSerializer(typeof(T));
+                serializer.Serialize(writer, value);
+            }
+            finally {
+                writer.Close();
+            }
         }
 
         #endregion
