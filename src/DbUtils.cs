@@ -308,11 +308,9 @@ namespace pribenix.Utilities.Classes {
         #region DateTime Extensions
 
         public static string GetDateFilter(this DateTime value) {
-            string result = "";
             // The invariant short date pattern is month/day/year, as the filter syntax expects
             // between # signs.
-            result = "#" + value.ToString("d", DateTimeFormatInfo.InvariantInfo) + "#";
-            return result;
+            return "#" + value.ToString("d", DateTimeFormatInfo.InvariantInfo) + "#";
         }
 
         public static string GetDateFilter(this DateTime value, string fieldName) {
@@ -332,9 +330,7 @@ namespace pribenix.Utilities.Classes {
         }
 
         public static string GetDateTimeFilter(this DateTime value) {
-            string result = "";
-            result = "#" + value.ToString("G", DateTimeFormatInfo.InvariantInfo) + "#";
-            return result;
+            return "#" + value.ToString("G", DateTimeFormatInfo.InvariantInfo) + "#";
         }
 
         #endregion
