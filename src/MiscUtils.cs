@@ -141,7 +141,7 @@ namespace pribenix.Utilities.Classes {
             // For value types default(T) is returned; for reference types a new instance, so the
             // caller never gets null.
             if (default(T) != null) {
-                return (T)default(T);
+                return default(T);
             }
             return new T();
         }
@@ -248,8 +248,7 @@ namespace pribenix.Utilities.Classes {
         }
 
         public static bool IsNull(this object value) {
-            bool result = (value == null || value == DBNull.Value);
-            return result;
+            return (value == null || value == DBNull.Value);
         }
 
         public static bool IsEmpty(object value) {
@@ -313,7 +312,7 @@ namespace pribenix.Utilities.Classes {
             // Reads the default value of the extension key to get the file type name; a missing
             // key yields null or empty.
             string filetype = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\." + extension.ToLower(), "", "");
-            if (filetype == null || filetype.ToString() == "") {
+            if (filetype == null || filetype == "") {
                 // Unknown extensions fall back to the text file association; when txt itself has
                 // no application, null is returned.
                 return extension.ToLower() == "txt" ? null : GetApplication("txt");
@@ -322,16 +321,16 @@ namespace pribenix.Utilities.Classes {
             //Lookup the default icon
             string app = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\" + filetype + "\\DefaultIcon", "", "");
 
-            if (app == null || app.ToString() == "") {
+            if (app == null || app == "") {
                 //look for current version
                 string filetypeversion = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\" + filetype + "\\CurVer", "", "");
-                if (filetypeversion == null || filetypeversion.ToString() == "") {
+                if (filetypeversion == null || filetypeversion == "") {
                     return extension.ToLower() == "txt" ? null : GetApplication("txt");
                 }
-                app = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\" + filetypeversion.ToString() + "\\DefaultIcon", "", "");
+                app = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\" + filetypeversion + "\\DefaultIcon", "", "");
             }
 
-            if (app == null || app.ToString() == "") {
+            if (app == null || app == "") {
                 return extension.ToLower() == "txt" ? null : GetApplication("txt");
             }
 
